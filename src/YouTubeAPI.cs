@@ -257,8 +257,8 @@ public class YouTube
         string downloadstring = string.Empty;
 
         string hours = string.Empty;
-        string minutes = string.Empty;
-        string seconds = string.Empty;
+        string minutes = "0";
+        string seconds = "0";
         string resultduration = string.Empty;
 
         int i = 0;
@@ -513,17 +513,17 @@ public class YouTube
                 {
                     tstr = time.ToString().Split('.');
                     double.TryParse(tstr[1], out ms);
-                    if (ms.ToString().Length == 3)
+                    if (tstr[1].Length == 3)
                     {
-                        sms = ms.ToString();
+                        sms = tstr[1];
                     }
-                    if (ms.ToString().Length == 2)
+                    if (tstr[1].Length == 2)
                     {
-                        sms = ms.ToString() + "0";
+                        sms = tstr[1] + "0";
                     }
-                    if (ms.ToString().Length == 1)
+                    if (tstr[1].Length == 1)
                     {
-                        sms = ms.ToString() + "00";
+                        sms = tstr[1] + "00";
                     }
                 }
                 else
@@ -553,7 +553,7 @@ public class YouTube
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], out time);
                 double.TryParse(splitstring[3], out dur);
-                endtime = time + dur;
+                endtime = Math.Round(time + dur, 3);
 
                 if (endtime > 3600)
                 {
@@ -628,17 +628,17 @@ public class YouTube
                 {
                     tstr = endtime.ToString().Split('.');
                     double.TryParse(tstr[1], out ms);
-                    if (ms.ToString().Length == 3)
+                    if (tstr[1].Length == 3)
                     {
-                        sms = ms.ToString();
+                        sms = tstr[1];
                     }
-                    if (ms.ToString().Length == 2)
+                    if (tstr[1].Length == 2)
                     {
-                        sms = ms.ToString() + "0";
+                        sms = tstr[1] + "0";
                     }
-                    if (ms.ToString().Length == 1)
+                    if (tstr[1].Length == 1)
                     {
-                        sms = ms.ToString() + "00";
+                        sms = tstr[1] + "00";
                     }
                 }
                 else
@@ -877,17 +877,17 @@ public class YouTube
                 {
                     tstr = time.ToString().Split('.');
                     double.TryParse(tstr[1], out ms);
-                    if (ms.ToString().Length == 3)
+                    if (tstr[1].Length == 3)
                     {
-                        sms = ms.ToString();
+                        sms = tstr[1];
                     }
-                    if (ms.ToString().Length == 2)
+                    if (tstr[1].Length == 2)
                     {
-                        sms = ms.ToString() + "0";
+                        sms = tstr[1] + "0";
                     }
-                    if (ms.ToString().Length == 1)
+                    if (tstr[1].Length == 1)
                     {
-                        sms = ms.ToString() + "00";
+                        sms = tstr[1] + "00";
                     }
                 }
                 else
@@ -917,7 +917,7 @@ public class YouTube
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], out time);
                 double.TryParse(splitstring[3], out dur);
-                endtime = time + dur;
+                endtime = Math.Round(time + dur, 3);
 
                 if (endtime > 3600)
                 {
@@ -992,17 +992,17 @@ public class YouTube
                 {
                     tstr = endtime.ToString().Split('.');
                     double.TryParse(tstr[1], out ms);
-                    if (ms.ToString().Length == 3)
+                    if (tstr[1].Length == 3)
                     {
-                        sms = ms.ToString();
+                        sms = tstr[1];
                     }
-                    if (ms.ToString().Length == 2)
+                    if (tstr[1].Length == 2)
                     {
-                        sms = ms.ToString() + "0";
+                        sms = tstr[1] + "0";
                     }
-                    if (ms.ToString().Length == 1)
+                    if (tstr[1].Length == 1)
                     {
-                        sms = ms.ToString() + "00";
+                        sms = tstr[1] + "00";
                     }
                 }
                 else

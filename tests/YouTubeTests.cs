@@ -63,6 +63,7 @@ public class YouTubeTests : IDisposable
     {
         Assert.Equal("01:02:05", YouTube.GetDuration(WithCaptions, Key));
         Assert.Equal("00:12:30", YouTube.GetDuration(WithoutCaptions, Key));
+        Assert.Equal("00:05:00", YouTube.GetDuration("Qr2sTu4VwXy", Key));
 
         Assert.Equal("Error", YouTube.GetDuration(WithCaptions, ""));
     }
@@ -78,8 +79,9 @@ public class YouTubeTests : IDisposable
     public void CaptionsAsSrtTextAndFile()
     {
         const string srt = "1\n00:00:00,500 --> 00:00:02,800\nWelcome to the Unity tutorial.\n\n"
-            + "2\n00:00:03,000 --> 00:00:05,000\nIt's \"easy\" to start.\n\n"
-            + "3\n00:01:05,500 --> 00:01:10,000\nNow open the Scene view.\n\n";
+            + "2\n00:00:03,050 --> 00:00:05,050\nIt's \"easy\" to start.\n\n"
+            + "3\n00:01:01,230 --> 00:01:05,790\nPress Play to run the game.\n\n"
+            + "4\n00:01:06,000 --> 00:01:10,000\nNow open the Scene view.\n\n";
         Assert.Equal(srt, YouTube.SRTAsString(WithCaptions, "en"));
         string path = Path.GetTempFileName();
         YouTube.SaveSRT(WithCaptions, path, "en");

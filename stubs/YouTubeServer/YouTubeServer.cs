@@ -131,7 +131,8 @@ public class YouTubeServer : IDisposable
         switch (path)
         {
             case "www.googleapis.com/youtube/v3/search":
-                if (int.Parse(query["maxResults"]) > 50)
+                int maxResults = int.Parse(query["maxResults"]);
+                if (maxResults > 50)
                 {
                     return ApiError("Invalid value for maxResults: it must be at most 50.");
                 }
@@ -139,7 +140,7 @@ public class YouTubeServer : IDisposable
                 {
                     return ApiError("Invalid value for order: " + query["order"]);
                 }
-                return Json(Search(query["q"] ?? string.Empty, int.Parse(query["maxResults"]), query["order"], query["relevanceLanguage"]));
+                return Json(Search(query["q"] ?? string.Empty, maxResults, query["order"], query["relevanceLanguage"]));
             case "www.googleapis.com/youtube/v3/videos":
                 return Json(Details(query["id"].Split(',')));
             case "www.youtube.com/watch":
@@ -162,15 +163,14 @@ public class YouTubeServer : IDisposable
         return (404, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes("Not Found"));
     }
 
-    static (int, string, byte[]) Json(object answer)
+    static (int, string, byte[]) Json(object answer, int status = 200)
     {
-        return (200, "application/json; charset=UTF-8", Encoding.UTF8.GetBytes(JsonSerializer.Serialize(answer, ApiJson)));
+        return (status, "application/json; charset=UTF-8", Encoding.UTF8.GetBytes(JsonSerializer.Serialize(answer, ApiJson)));
     }
 
     static (int, string, byte[]) ApiError(string message)
     {
-        (int _, string type, byte[] body) = Json(new { error = new { code = 400, message } });
-        return (400, type, body);
+        return Json(new { error = new { code = 400, message } }, 400);
     }
 
     object Search(string q, int maxResults, string order, string language)

@@ -185,11 +185,12 @@ public class YouTubeServer : IDisposable
             "viewCount" => found.OrderByDescending(v => v.ViewCount),
             _ => found.OrderBy(v => v.Language != language), // relevance: the relevance language first, then the file's order
         };
-        Video[] page = found.Take(maxResults).ToArray();
+        Video[] matches = found.ToArray();
+        Video[] page = matches.Take(maxResults).ToArray();
         return new
         {
             kind = "youtube#searchListResponse",
-            pageInfo = new { totalResults = found.Count(), resultsPerPage = page.Length },
+            pageInfo = new { totalResults = matches.Length, resultsPerPage = page.Length },
             items = page.Select(v => new
             {
                 id = new { kind = "youtube#video", videoId = v.Id },

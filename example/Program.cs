@@ -24,7 +24,7 @@ using (var server = new YouTubeServer(Path.Combine(AppContext.BaseDirectory, "vi
     }
 
     string id = YouTube.IDs[0];
-    Texture2D single = YouTube.GetSingleThumb(YouTube.THLinks[0]);
+    Texture2D single = YouTube.GetSingleThumb("https://i.ytimg.com/vi/" + id + "/default.jpg");
     Console.WriteLine("Single thumbnail of " + id + ": " + single.width + " x " + single.height);
     Console.WriteLine("Highest quality: " + YouTube.GetHighestQuality(id));
     Console.WriteLine("Medium quality: " + YouTube.GetMediumQuality(id));

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System;
+using System.Globalization;
 using System.Security.Cryptography.X509Certificates;
 
 public class YouTube
@@ -131,7 +132,7 @@ public class YouTube
         }
         else
         {
-            Array.Resize<Texture2D>(ref returnTextures, Titles.Length);
+            Array.Resize<Texture2D>(ref returnTextures, THLinks.Length);
         }
         int i = 0;
         byte[] getImage = null;
@@ -191,9 +192,9 @@ public class YouTube
             Debug.Log("Bad Request, please check your internet connection and API Key!");
             return "Error";
         }
-        splitstring = downloadstring.Split(',');
+        splitstring = new string[0];
          
-        foreach (string s in splitstring)
+        foreach (string s in downloadstring.Split(','))
         {
             if (s.Contains("http") && s.Contains("expire") && s.Contains("signature") && s.Contains("url_encoded") && s.Contains("videoplayback") && !s.Contains("manifest"))
             {
@@ -229,8 +230,8 @@ public class YouTube
             Debug.Log("Bad Request, please check your internet connection and API Key!");
             return "Error";
         }
-        splitstring = downloadstring.Split(',');
-        foreach (string s in splitstring)
+        splitstring = new string[0];
+        foreach (string s in downloadstring.Split(','))
         {
             if (s.Contains("http") && s.Contains("expire") && s.Contains("signature") && s.Contains("medium") && s.Contains("videoplayback") && !s.Contains("manifest"))
             {
@@ -412,7 +413,7 @@ public class YouTube
                 captionurls = websource.Split(new string[] { "<transcript>" }, StringSplitOptions.None);
                 websource = captionurls[1];
             }
-            catch (System.Net.WebException wex)
+            catch (System.Exception wex)
             {
                 Debug.Log("Bad Request, please check your internet connection and API Key!");
                 return;
@@ -439,7 +440,7 @@ public class YouTube
                 double time = 0;
                 SRTSentences[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
-                double.TryParse(splitstring[1], out time);
+                double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
                 if (time > 3600)
                 {
@@ -509,9 +510,9 @@ public class YouTube
                 }
 
                 string[] tstr = null;
-                if (time.ToString().Contains(".") == true)
+                if (time.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
-                    tstr = time.ToString().Split('.');
+                    tstr = time.ToString(CultureInfo.InvariantCulture).Split('.');
                     double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
@@ -551,8 +552,8 @@ public class YouTube
                 double endtime = 0;
                 SRTSentences[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
-                double.TryParse(splitstring[1], out time);
-                double.TryParse(splitstring[3], out dur);
+                double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
+                double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
                 endtime = Math.Round(time + dur, 3);
 
                 if (endtime > 3600)
@@ -624,9 +625,9 @@ public class YouTube
                 }
 
                 string[] tstr = null;
-                if (endtime.ToString().Contains(".") == true)
+                if (endtime.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
-                    tstr = endtime.ToString().Split('.');
+                    tstr = endtime.ToString(CultureInfo.InvariantCulture).Split('.');
                     double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
@@ -776,7 +777,7 @@ public class YouTube
                 captionurls = websource.Split(new string[] { "<transcript>" }, StringSplitOptions.None);
                 websource = captionurls[1];
             }
-            catch (System.Net.WebException wex)
+            catch (System.Exception wex)
             {
                 Debug.Log("Bad Request, please check your internet connection and API Key!");
                 return "Error";
@@ -803,7 +804,7 @@ public class YouTube
                 double time = 0;
                 SRTSentences[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
-                double.TryParse(splitstring[1], out time);
+                double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
                 if (time > 3600)
                 {
@@ -873,9 +874,9 @@ public class YouTube
                 }
 
                 string[] tstr = null;
-                if (time.ToString().Contains(".") == true)
+                if (time.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
-                    tstr = time.ToString().Split('.');
+                    tstr = time.ToString(CultureInfo.InvariantCulture).Split('.');
                     double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
@@ -915,8 +916,8 @@ public class YouTube
                 double endtime = 0;
                 SRTSentences[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
-                double.TryParse(splitstring[1], out time);
-                double.TryParse(splitstring[3], out dur);
+                double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
+                double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
                 endtime = Math.Round(time + dur, 3);
 
                 if (endtime > 3600)
@@ -988,9 +989,9 @@ public class YouTube
                 }
 
                 string[] tstr = null;
-                if (endtime.ToString().Contains(".") == true)
+                if (endtime.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
-                    tstr = endtime.ToString().Split('.');
+                    tstr = endtime.ToString(CultureInfo.InvariantCulture).Split('.');
                     double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using UnityEngine;
@@ -44,6 +45,10 @@ public class YouTubeTests : IDisposable
         Assert.Equal(2, thumbs.Length);
         Assert.All(thumbs, thumb => Assert.Equal((120, 90), (thumb.width, thumb.height)));
 
+        // A thumbnail link in a description makes one link more than there are titles.
+        YouTube.Search("blender", 2, Key, "relevance");
+        Assert.Equal(2, YouTube.GetAllThumbs().Length);
+
         Assert.Null(YouTube.GetSingleThumb("https://i.ytimg.com/vi/Zz0unknown0/default.jpg"));
         YouTube.Titles = null;
         Assert.Null(YouTube.GetAllThumbs());
@@ -56,6 +61,7 @@ public class YouTubeTests : IDisposable
         Assert.Matches("^https://r1---sn-[0-9a-f]{8}\\.googlevideo\\.com/videoplayback\\?id=Ab3dEf5GhIj&itag=18&expire=[0-9]+&signature=[0-9a-f]{40}$", YouTube.GetMediumQuality(WithCaptions));
 
         Assert.Equal("Error", YouTube.GetHighestQuality("Zz0unknown0"));
+        Assert.Equal("", YouTube.GetMediumQuality("Lm9nOp1QrSt")); // no medium stream
     }
 
     [Fact]
@@ -83,11 +89,24 @@ public class YouTubeTests : IDisposable
             + "3\n00:01:01,230 --> 00:01:05,790\nPress Play to run the game.\n\n"
             + "4\n00:01:06,000 --> 00:01:10,000\nNow open the Scene view.\n\n";
         Assert.Equal(srt, YouTube.SRTAsString(WithCaptions, "en"));
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal(srt, YouTube.SRTAsString(WithCaptions, "en"));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         string path = Path.GetTempFileName();
         YouTube.SaveSRT(WithCaptions, path, "en");
         Assert.Equal(srt, File.ReadAllText(path));
         File.Delete(path);
 
         Assert.Equal("NoCaptionFound!", YouTube.SRTAsString(WithoutCaptions, "en"));
+        Assert.Equal("Error", YouTube.SRTAsString(WithCaptions, "fr"));
+        YouTube.SaveSRT(WithCaptions, path, "fr");
+        Assert.False(File.Exists(path));
     }
 }

@@ -35,6 +35,7 @@ public class YouTube
             return "Error";
         }
         
+        Titles = IDs = THLinks = Description = null;
         splitstring = downloadstring.Split('"');
         int i = 0;
         int t = 0;
@@ -288,6 +289,11 @@ public class YouTube
             i++;
         }
 
+        if (resultduration == string.Empty)
+        {
+            return "Error";
+        }
+
         if (resultduration.Contains("H"))
         {
             splitstring = resultduration.Split(new string[] { "H" }, StringSplitOptions.None);
@@ -442,7 +448,7 @@ public class YouTube
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
-                if (time > 3600)
+                if (time >= 3600)
                 {
                     h = Math.Floor(time / 60 / 60);
                     if (h < 10)
@@ -459,7 +465,7 @@ public class YouTube
                     sh = "00:";
                 }
 
-                if (time > 60)
+                if (time >= 60)
                 {
                     m = Math.Floor(time / 60);
                     if (h > 0)
@@ -556,7 +562,7 @@ public class YouTube
                 double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
                 endtime = Math.Round(time + dur, 3);
 
-                if (endtime > 3600)
+                if (endtime >= 3600)
                 {
                     h = Math.Floor(endtime / 60 / 60);
                     if (h < 10)
@@ -573,7 +579,7 @@ public class YouTube
                     sh = "00:";
                 }
 
-                if (endtime > 60)
+                if (endtime >= 60)
                 {
                     m = Math.Floor(endtime / 60);
                     if (h > 0)
@@ -806,7 +812,7 @@ public class YouTube
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
-                if (time > 3600)
+                if (time >= 3600)
                 {
                     h = Math.Floor(time / 60 / 60);
                     if (h < 10)
@@ -823,7 +829,7 @@ public class YouTube
                     sh = "00:";
                 }
 
-                if (time > 60)
+                if (time >= 60)
                 {
                     m = Math.Floor(time / 60);
                     if (h > 0)
@@ -920,7 +926,7 @@ public class YouTube
                 double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
                 endtime = Math.Round(time + dur, 3);
 
-                if (endtime > 3600)
+                if (endtime >= 3600)
                 {
                     h = Math.Floor(endtime / 60 / 60);
                     if (h < 10)
@@ -937,7 +943,7 @@ public class YouTube
                     sh = "00:";
                 }
 
-                if (endtime > 60)
+                if (endtime >= 60)
                 {
                     m = Math.Floor(endtime / 60);
                     if (h > 0)

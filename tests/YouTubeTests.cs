@@ -35,6 +35,8 @@ public class YouTubeTests : IDisposable
         Assert.Equal(new[] { "https://i.ytimg.com/vi/Ab3dEf5GhIj/default.jpg", "https://i.ytimg.com/vi/Kl7mNo9PqRs/default.jpg" }, YouTube.THLinks);
 
         Assert.Equal("Error", YouTube.Search("unity tutorial", 2, "", "relevance"));
+        Assert.Equal("Ok", YouTube.Search("no such video", 2, Key, "relevance"));
+        Assert.Null(YouTube.Titles);
     }
 
     [Fact]
@@ -72,6 +74,7 @@ public class YouTubeTests : IDisposable
         Assert.Equal("00:05:00", YouTube.GetDuration("Qr2sTu4VwXy", Key));
 
         Assert.Equal("Error", YouTube.GetDuration(WithCaptions, ""));
+        Assert.Equal("Error", YouTube.GetDuration("Zz0unknown0", Key));
     }
 
     [Fact]
@@ -86,8 +89,9 @@ public class YouTubeTests : IDisposable
     {
         const string srt = "1\n00:00:00,500 --> 00:00:02,800\nWelcome to the Unity tutorial.\n\n"
             + "2\n00:00:03,050 --> 00:00:05,050\nIt's \"easy\" to start.\n\n"
-            + "3\n00:01:01,230 --> 00:01:05,790\nPress Play to run the game.\n\n"
-            + "4\n00:01:06,000 --> 00:01:10,000\nNow open the Scene view.\n\n";
+            + "3\n00:00:57,000 --> 00:01:00,000\nNow open the Scene view.\n\n"
+            + "4\n00:01:01,230 --> 00:01:05,790\nPress Play to run the game.\n\n"
+            + "5\n00:59:56,000 --> 01:00:00,000\nThat's all for part 1.\n\n";
         Assert.Equal(srt, YouTube.SRTAsString(WithCaptions, "en"));
         CultureInfo culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");

@@ -181,7 +181,7 @@ public class YouTube
     {
         string[] splitstring = null;
         string downloadstring = string.Empty;
-        string resulst = string.Empty;
+        string result = string.Empty;
         ServicePointManager.ServerCertificateValidationCallback = delegate(System.Object sender, X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors ssl) { return ssl == System.Net.Security.SslPolicyErrors.None; };
         WebClient web = new WebClient();
         try
@@ -208,18 +208,18 @@ public class YouTube
             {
                 string escape = WWW.UnEscapeURL(ss);
                 splitstring = escape.Split(new string[] { "\\" }, StringSplitOptions.None);
-                resulst = splitstring[0];
+                result = splitstring[0];
                 splitstring = null;
             }
         }
-        return resulst;
+        return result;
     }
 
     public static string GetMediumQuality(string id)
     {
         string[] splitstring = null;
         string downloadstring = string.Empty;
-        string resulst = string.Empty;
+        string result = string.Empty;
         ServicePointManager.ServerCertificateValidationCallback = delegate(System.Object sender, X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors ssl) { return ssl == System.Net.Security.SslPolicyErrors.None; };
         WebClient web = new WebClient();
         try
@@ -245,12 +245,12 @@ public class YouTube
             {
                 string escape = WWW.UnEscapeURL(ss);
                 splitstring = escape.Split(new string[] { "\\" }, StringSplitOptions.None);
-                resulst = splitstring[0];
+                result = splitstring[0];
                 splitstring = null;
             }
         }
 
-        return resulst;
+        return result;
     }
 
     public static string GetDuration(string id, string ApiKey)

@@ -438,7 +438,6 @@ public class YouTube
                 double h = 0;
                 double m = 0;
                 double s = 0;
-                double ms = 0;
                 string sh = string.Empty;
                 string sm = string.Empty;
                 string ss = string.Empty;
@@ -519,7 +518,6 @@ public class YouTube
                 if (time.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
                     tstr = time.ToString(CultureInfo.InvariantCulture).Split('.');
-                    double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
                         sms = tstr[1];
@@ -548,7 +546,6 @@ public class YouTube
                 double h = 0;
                 double m = 0;
                 double s = 0;
-                double ms = 0;
                 string sh = string.Empty;
                 string sm = string.Empty;
                 string ss = string.Empty;
@@ -634,7 +631,6 @@ public class YouTube
                 if (endtime.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
                     tstr = endtime.ToString(CultureInfo.InvariantCulture).Split('.');
-                    double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
                         sms = tstr[1];
@@ -802,7 +798,6 @@ public class YouTube
                 double h = 0;
                 double m = 0;
                 double s = 0;
-                double ms = 0;
                 string sh = string.Empty;
                 string sm = string.Empty;
                 string ss = string.Empty;
@@ -883,7 +878,6 @@ public class YouTube
                 if (time.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
                     tstr = time.ToString(CultureInfo.InvariantCulture).Split('.');
-                    double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
                         sms = tstr[1];
@@ -912,7 +906,6 @@ public class YouTube
                 double h = 0;
                 double m = 0;
                 double s = 0;
-                double ms = 0;
                 string sh = string.Empty;
                 string sm = string.Empty;
                 string ss = string.Empty;
@@ -998,7 +991,6 @@ public class YouTube
                 if (endtime.ToString(CultureInfo.InvariantCulture).Contains(".") == true)
                 {
                     tstr = endtime.ToString(CultureInfo.InvariantCulture).Split('.');
-                    double.TryParse(tstr[1], out ms);
                     if (tstr[1].Length == 3)
                     {
                         sms = tstr[1];

@@ -159,8 +159,7 @@ public class YouTube
 
     public static Texture2D GetSingleThumb(string ThumbLink)
     {
-        Texture2D returnTexture = null;
-        returnTexture = new Texture2D(120, 90);
+        Texture2D returnTexture = new Texture2D(120, 90);
         ServicePointManager.ServerCertificateValidationCallback = delegate(System.Object sender, X509Certificate cert, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors ssl) { return ssl == System.Net.Security.SslPolicyErrors.None; };
         WebClient web = new WebClient();
         byte[] getImage;

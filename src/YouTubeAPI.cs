@@ -356,7 +356,7 @@ public class YouTube
         string[] endtimes = null;
         string[] splitstring = null;
         string[] captionurls = null;
-        string[] SRTSentences = null;
+        string[] SRTNumbers = null;
         string websource = string.Empty;
         string downloadstring = string.Empty;
 
@@ -428,7 +428,7 @@ public class YouTube
             Array.Resize(ref lines, lines.Length - 1);
             Array.Resize(ref starttimes, lines.Length);
             Array.Resize(ref endtimes, lines.Length);
-            Array.Resize(ref SRTSentences, lines.Length);
+            Array.Resize(ref SRTNumbers, lines.Length);
             splitstring = null;
             int i = 0;
 
@@ -442,7 +442,7 @@ public class YouTube
                 string ss = string.Empty;
                 string sms = string.Empty;
                 double time = 0;
-                SRTSentences[i] = (i + 1).ToString();
+                SRTNumbers[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
@@ -552,7 +552,7 @@ public class YouTube
                 double time = 0;
                 double dur = 0;
                 double endtime = 0;
-                SRTSentences[i] = (i + 1).ToString();
+                SRTNumbers[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
@@ -672,10 +672,10 @@ public class YouTube
             string[] savearray = null;
             int t = 0;
 
-            foreach (string se in SRTSentences)
+            foreach (string se in SRTNumbers)
             {
                 Array.Resize(ref savearray, t + 1);
-                savearray[t] = SRTSentences[i];
+                savearray[t] = SRTNumbers[i];
                 t++;
 
                 result = "changestart --> changeend";
@@ -716,7 +716,7 @@ public class YouTube
         string[] endtimes = null;
         string[] splitstring = null;
         string[] captionurls = null;
-        string[] SRTSentences = null;
+        string[] SRTNumbers = null;
         string websource = string.Empty;
         string downloadstring = string.Empty;
 
@@ -788,7 +788,7 @@ public class YouTube
             Array.Resize(ref lines, lines.Length - 1);
             Array.Resize(ref starttimes, lines.Length);
             Array.Resize(ref endtimes, lines.Length);
-            Array.Resize(ref SRTSentences, lines.Length);
+            Array.Resize(ref SRTNumbers, lines.Length);
             splitstring = null;
             int i = 0;
 
@@ -802,7 +802,7 @@ public class YouTube
                 string ss = string.Empty;
                 string sms = string.Empty;
                 double time = 0;
-                SRTSentences[i] = (i + 1).ToString();
+                SRTNumbers[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 
@@ -912,7 +912,7 @@ public class YouTube
                 double time = 0;
                 double dur = 0;
                 double endtime = 0;
-                SRTSentences[i] = (i + 1).ToString();
+                SRTNumbers[i] = (i + 1).ToString();
                 splitstring = line.Split('"');
                 double.TryParse(splitstring[1], NumberStyles.Float, CultureInfo.InvariantCulture, out time);
                 double.TryParse(splitstring[3], NumberStyles.Float, CultureInfo.InvariantCulture, out dur);
@@ -1032,12 +1032,12 @@ public class YouTube
 
             string savestring = string.Empty;
 
-            foreach (string se in SRTSentences)
+            foreach (string se in SRTNumbers)
             {
                 result = "changestart --> changeend";
                 result = result.Replace("changestart", starttimes[i]);
                 result = result.Replace("changeend", endtimes[i]);
-                savestring = savestring + SRTSentences[i] + "\n" + result + "\n" + sentences[i] + "\n\n";
+                savestring = savestring + SRTNumbers[i] + "\n" + result + "\n" + sentences[i] + "\n\n";
                 i++;
             }
             return savestring;
